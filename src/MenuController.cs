@@ -246,10 +246,12 @@ public class MenuController : MonoBehaviour {
 	public void ArrowUpButtonPressed()
 	{
 		_PowerDirection = 1;
+		_PowerValue = _PowerSlider.value;
 	}
 	public void ArrowDownButtonPressed()
 	{
 		_PowerDirection = -1;
+		_PowerValue = _PowerSlider.value;
 	}
 
 
@@ -344,6 +346,7 @@ public class MenuController : MonoBehaviour {
 					if (_PowerValue > 100) {
 						_PowerValue = 100;
 					}
+					_PowerSlider.value = _PowerValue;
 					_PowerText.text = ""+Mathf.RoundToInt(_PowerValue);
 				} else if (_PowerDirection == -1) {
 					_PowerValue -= _PowerMod * Time.deltaTime;
@@ -351,6 +354,7 @@ public class MenuController : MonoBehaviour {
 					if (_PowerValue < 0) {
 						_PowerValue = 0;
 					}
+					_PowerSlider.value = _PowerValue;
 					_PowerText.text = ""+Mathf.RoundToInt(_PowerValue);
 				}
 			} else 	{

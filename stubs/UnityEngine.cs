@@ -38,7 +38,8 @@ namespace UnityEngine
 			try { build(); }
 			finally { _Loading = false; }
 			foreach (var go in _Objects.ToArray())
-				go.Refresh();
+				if (go.transform.parent == null)
+					go.Refresh();
 		}
 
 		public static void Frame()

@@ -58,12 +58,12 @@ public class BallAttachmentController : MonoBehaviour
 		// ball are silent.
 		_BallAudioSource.volume = 0;
 		_BallTransform.gameObject.SetActive(true);
-        _Transform.position = _BallTransform.position;
         if (MenuController.Instance._HoleController != null)
         {
             _BallTransform.position = MenuController.Instance._HoleController._Start.position;
             _BallTransform.rotation = MenuController.Instance._HoleController._Start.rotation;
         }
+        _Transform.position = _BallTransform.position;
 
         // Keeps only the turn around the vertical axis, so the aim stays level even if the start
         // point is tilted.

@@ -102,7 +102,7 @@ public class MenuController : MonoBehaviour {
 	public void On_SwipeEnd( Gesture gesture)
 	{
 		Debug.Log ("On_SwipeEnd");
-		if (_GameState == GameState.Menu) {
+		if (_GameState == GameState.Menu && !_IsLoading) {
 			if (gesture.swipe == EasyTouch.SwipeDirection.Right) {
 				_HoleIndex--;
 				// Wraps around: right from hole 1 goes to _MaxLevel, left from _MaxLevel back to
@@ -125,7 +125,7 @@ public class MenuController : MonoBehaviour {
 
 	public void On_DoubleTap( Gesture gesture)
 	{
-		if (_GameState == GameState.Menu) {
+		if (_GameState == GameState.Menu && !_IsLoading) {
 			PlayButtonPress ();
 
 		} else if (_GameState == GameState.Game) {
@@ -308,8 +308,8 @@ public class MenuController : MonoBehaviour {
 
 	void Update () 
 	{
-		// Only Update is gated here; gesture handlers and button methods still run while a level
-		// loads.
+		// Update is gated here and the menu's gestures by _IsLoading; button methods still run
+		// while a level loads.
 		if (_IgnoreInput) {
 			return;
 		}
@@ -566,8 +566,8 @@ public class MenuController : MonoBehaviour {
 		}
 
 		// Unlocks one more hole only when the highest unlocked hole is beaten: finishing hole 3
-		// with max 3 makes max 4, while replaying hole 2 changes nothing.
-		if (_HoleIndex + 1  > _MaxHoleIndex) {
+		// with max 3 makes max 4, while replaying hole 2 changes nothing. The last hole unlocks none.
+		if (_HoleIndex + 1  > _MaxHoleIndex && _MaxHoleIndex < _MaxLevel) {
 			_MaxHoleIndex++;
 			PlayerPrefs.SetInt("Max Hole", _MaxHoleIndex);
 		}
@@ -603,9 +603,9 @@ public class MenuController : MonoBehaviour {
 		} else {
 			_HoleIndex = PlayerPrefs.GetInt ("Max Hole");
 
-			// A stored value outside 1 to 40 restarts at hole 1, and the unlocked maximum follows
-			// the corrected value.
-			if (_HoleIndex < 1 || _HoleIndex > 40) {
+			// A stored value outside 1 to _MaxLevel restarts at hole 1, and the unlocked maximum
+			// follows the corrected value.
+			if (_HoleIndex < 1 || _HoleIndex > _MaxLevel) {
 				_HoleIndex = 1;
 			}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
@@ -37,8 +38,8 @@ public class GameTests
 		Scene scene = Start();
 		Assert.StartsWith("[Title]", scene.Report());
 		Assert.Contains("[Menu] | Level: 1 / Double Tap To Play", scene.Run("tap"));
-		Assert.Contains("Level: 7 / Double Tap", Start(7).Run("tap"));
-		Assert.Contains("Level: 1 / Double Tap", Start(45).Run("tap"));
+		Assert.Contains("Level: 45 / Double Tap", Start(45).Run("tap"));
+		Assert.Contains("Level: 1 / Double Tap", Start(51).Run("tap"));
 	}
 
 	[Fact]
@@ -50,6 +51,11 @@ public class GameTests
 		Assert.Contains("Level: 2 / Double Tap", scene.Run("swipe right") + scene.Run("swipe right"));
 		Assert.Contains("Level: 50 / Locked", scene.Run("press LeftButtonPress") + scene.Run("press LeftButtonPress"));
 		Assert.Contains("Level: 1 / Double Tap", scene.Run("press RightButtonPress"));
+		// Gestures during a load are ignored.
+		scene.Menu.On_SwipeEnd(new Gesture { swipe = EasyTouch.SwipeDirection.Left });
+		scene.Menu.On_SwipeEnd(new Gesture { swipe = EasyTouch.SwipeDirection.Left });
+		scene.Menu.On_DoubleTap(new Gesture());
+		Assert.StartsWith("[Menu] | Level: 2 / Double Tap", scene.Run("wait 1"));
 		Vector3 camera = scene.Menu._MenuCamera.transform.position;
 		scene.Run("wait 1");
 		Assert.NotEqual(camera, scene.Menu._MenuCamera.transform.position);
@@ -162,6 +168,12 @@ public class GameTests
 		Assert.Contains("Best: 0", scene.Run("press MenuButtonPressed"));
 
 		Assert.Contains("Level: 2 / Double Tap", Scene.Build().Run("tap"));
+
+		scene = Start(50);
+		scene.Run("tap");
+		scene.Run("doubletap");
+		scene.Run("goal");
+		Assert.Contains("Level: 50 / Double Tap", Scene.Build().Run("tap"));
 	}
 
 	[Fact]

@@ -95,13 +95,12 @@ public class BallAttachmentController : MonoBehaviour
         _BallAudioSource.PlayOneShot(_BallHit);
 		_BallRigidBody.isKinematic = false;
 
-        float power = amount;
         Vector3 force = _Transform.forward;
         // The hit is always horizontal and its strength ignores the aim's tilt: amount 5 gives an
         // impulse of 10. If forward points straight up or down, the flattened vector is zero and
         // no force is applied.
         force.y = 0;
-        _BallRigidBody.AddForce(force.normalized * power * 2, ForceMode.Impulse);
+        _BallRigidBody.AddForce(force.normalized * amount * 2, ForceMode.Impulse);
 
         _ArcReactor_Launcher.ClearRays();
         _Timer = 3;

@@ -639,8 +639,7 @@ public class MenuController : MonoBehaviour {
 
 	void RequestInterstitial()
 	{
-		string adUnitId;
-		adUnitId = AdmobInterstitialAndroid;
+		string adUnitId = AdmobInterstitialAndroid;
 		
 		// Initialize an InterstitialAd.
 		interstitial = new GoogleMobileAds.Api.InterstitialAd (adUnitId);
